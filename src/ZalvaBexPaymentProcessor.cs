@@ -115,9 +115,8 @@ namespace Nop.Plugin.Payments.ZalvaBex
                 data["state"] = postProcessPaymentRequest.Order.BillingAddress.StateProvince.Name;
                 data["zip_code"] = postProcessPaymentRequest.Order.BillingAddress.ZipPostalCode;
                 data["country"] = postProcessPaymentRequest.Order.BillingAddress.Country.ThreeLetterIsoCode;
-                // ToString uses the current culture, so a culture with a comma decimal separator
-                // yields "10,50", not "10.50".
-                data["amount"] = amountToPay.ToString();
+                // Invariant, as Return parses it, so "10.50" whatever the current culture.
+                data["amount"] = amountToPay.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 data["phone"] = postProcessPaymentRequest.Order.BillingAddress.PhoneNumber;
                 data["email"] = postProcessPaymentRequest.Order.BillingAddress.Email.ToString();
                 // The shopper's IP is sent as udf1 and is part of the hash.

@@ -199,12 +199,11 @@ namespace Nop.Plugin.Payments.ZalvaBex.Controllers
                 else
                 {
                     // To trim the Internal pay error message from response message
-                    int startindex = response_message.IndexOf(" - ") + 2;
-                    // With no " - " in the message, IndexOf gives -1, so startindex is 1 and only
-                    // the first character is dropped.
+                    int separator = response_message.IndexOf(" - ");
+                    // With no " - " in the message, the whole message is kept.
+                    int startindex = separator < 0 ? 0 : separator + 3;
                     int lenght = response_message.Length - startindex;
-                    // Example: "E100 - Invalid amount" starts at index 5, giving " Invalid amount"
-                    // with its leading space.
+                    // Example: "E100 - Invalid amount" starts at index 7, giving "Invalid amount".
                     response_message = response_message.Substring(startindex, lenght);
 
                     var ErrorModel = new ErrorModel();
