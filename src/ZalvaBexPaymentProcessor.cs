@@ -110,9 +110,8 @@ namespace Nop.Plugin.Payments.ZalvaBex
                 data["address_line_1"] = postProcessPaymentRequest.Order.BillingAddress.Address1;
                 data["address_line_2"] = postProcessPaymentRequest.Order.BillingAddress.Address2;
                 data["city"] = postProcessPaymentRequest.Order.BillingAddress.City;
-                // Throws if the billing address has no state or province, since Name is read
-                // without a null check.
-                data["state"] = postProcessPaymentRequest.Order.BillingAddress.StateProvince.Name;
+                // A billing address without a state or province sends no state; gethash skips it.
+                data["state"] = postProcessPaymentRequest.Order.BillingAddress.StateProvince?.Name;
                 data["zip_code"] = postProcessPaymentRequest.Order.BillingAddress.ZipPostalCode;
                 data["country"] = postProcessPaymentRequest.Order.BillingAddress.Country.ThreeLetterIsoCode;
                 // Invariant, as Return parses it, so "10.50" whatever the current culture.

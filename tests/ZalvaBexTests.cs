@@ -112,6 +112,12 @@ namespace Nop.Plugin.Payments.ZalvaBex.Tests
                 { "udf1", "10.0.0.7" }, { "hash", Sha512(hashInput) }
             }, form);
             Assert.Contains("Information: Hash data sent to the server  : ****************SALT********************" + hashInput.Substring(4), _host.Logger.Entries);
+
+            // A billing address without a state or province: no state is sent or hashed.
+            order.BillingAddress.StateProvince = null;
+            _response.GetStringBuilder().Clear();
+            form = Post(order);
+            Assert.Equal(("", Sha512(hashInput.Replace("|MH|", "|"))), (form["state"], form["hash"]));
         }
 
         [Fact]
