@@ -335,7 +335,7 @@ namespace Nop.Plugin.Payments.ZalvaBex
 
         #endregion
 
-        #region Properies
+        #region Properties
 
         /// <summary>
         /// Gets a value indicating whether capture is supported

@@ -152,15 +152,15 @@ namespace Nop.Plugin.Payments.ZalvaBex.Controllers
 
             // Only posted keys are hashed; the salt is not in keys and enters solely as the
             // leading segment.
-            var hash_caluculated_and_hashstring = Helper.gethash(keys, data);
-            hash_caluculated_and_hashstring[0] = hash_caluculated_and_hashstring[0].Remove(0, data["salt"].Length);
-            hash_caluculated_and_hashstring[0] = hash_caluculated_and_hashstring[0].Insert(0, "****************SALT********************");
-            hash_string = hash_caluculated_and_hashstring[0];
-            string hash_caluculated = hash_caluculated_and_hashstring[1];
+            var hash_calculated_and_hashstring = Helper.gethash(keys, data);
+            hash_calculated_and_hashstring[0] = hash_calculated_and_hashstring[0].Remove(0, data["salt"].Length);
+            hash_calculated_and_hashstring[0] = hash_calculated_and_hashstring[0].Insert(0, "****************SALT********************");
+            hash_string = hash_calculated_and_hashstring[0];
+            string hash_calculated = hash_calculated_and_hashstring[1];
                 
 
             //If both the has's match we go to further steps else show error
-            if (hash_caluculated == hash)
+            if (hash_calculated == hash)
             {
                 // "0" is the only code treated as success.
                 if (response_code == "0")
@@ -202,9 +202,9 @@ namespace Nop.Plugin.Payments.ZalvaBex.Controllers
                     int separator = response_message.IndexOf(" - ");
                     // With no " - " in the message, the whole message is kept.
                     int startindex = separator < 0 ? 0 : separator + 3;
-                    int lenght = response_message.Length - startindex;
+                    int length = response_message.Length - startindex;
                     // Example: "E100 - Invalid amount" starts at index 7, giving "Invalid amount".
-                    response_message = response_message.Substring(startindex, lenght);
+                    response_message = response_message.Substring(startindex, length);
 
                     var ErrorModel = new ErrorModel();
                     ErrorModel.Error = response_message;
