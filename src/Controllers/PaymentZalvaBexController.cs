@@ -218,8 +218,8 @@ namespace Nop.Plugin.Payments.ZalvaBex.Controllers
                 _logger.Error("Hash mis matched !,Hash Calculated with data sent by server is : " + hash_string);
                 return View("~/Plugins/Payments.ZalvaBex/Views/PaymentZalvaBex/Hash_Failure.cshtml");
             }
-
-            #endregion
         }
+
+        #endregion
     }
 }
