@@ -31,8 +31,7 @@ namespace Nop.Plugin.Payments.ZalvaBex
                     }
                 }
             }
-            string[] hash_string = new string[] { hashinput, Generatehash512(hashinput) };
-            return hash_string;
+            return new string[] { hashinput, Generatehash512(hashinput) };
         }
         /**
          * Calculates hash based on hashing algorithm SHA-512.
@@ -46,9 +45,9 @@ namespace Nop.Plugin.Payments.ZalvaBex
             byte[] message = Encoding.UTF8.GetBytes(text);
 
             byte[] hashValue;
-            SHA512Managed hashString = new SHA512Managed();
+            SHA512Managed sha512 = new SHA512Managed();
             String hex = "";
-            hashValue = hashString.ComputeHash(message);
+            hashValue = sha512.ComputeHash(message);
             foreach (byte x in hashValue)
             {
                 // Two lower-case hex digits per byte, so the 64-byte digest becomes 128 characters
