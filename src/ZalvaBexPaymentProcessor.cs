@@ -78,7 +78,7 @@ namespace Nop.Plugin.Payments.ZalvaBex
         /// <param name="postProcessPaymentRequest">Payment info required for an order processing</param>
         public void PostProcessPayment(PostProcessPaymentRequest postProcessPaymentRequest)
         {
-            var Helper = new ZalvaBexHelper();
+            var helper = new ZalvaBexHelper();
             var orderId = postProcessPaymentRequest.Order.Id;
             var remotePostHelper = new RemotePost();
 
@@ -144,7 +144,7 @@ namespace Nop.Plugin.Payments.ZalvaBex
 
                 // Hash columns are alphabetical; udf2-udf5 are never set, so gethash skips them
                 // and the gateway must skip empty fields too.
-                var hash_and_hashstring= Helper.gethash(hash_column, data);
+                var hash_and_hashstring= helper.gethash(hash_column, data);
                 // Strips the salt off the front of the hash input so it can be logged without
                 // exposing the secret.
                 hash_and_hashstring[0] = hash_and_hashstring[0].Remove(0, data["salt"].Length);

@@ -118,7 +118,7 @@ namespace Nop.Plugin.Payments.ZalvaBex.Controllers
                 !processor.IsPaymentMethodActive(_paymentSettings) || !processor.PluginDescriptor.Installed)
                 throw new NopException("ZalvaBex module cannot be loaded");
 
-            var Helper = new ZalvaBexHelper();
+            var helper = new ZalvaBexHelper();
             var hash = "";
             var hash_string = "";
             var response_code = "";
@@ -152,7 +152,7 @@ namespace Nop.Plugin.Payments.ZalvaBex.Controllers
 
             // Only posted keys are hashed; the salt is not in keys and enters solely as the
             // leading segment.
-            var hash_calculated_and_hashstring = Helper.gethash(keys, data);
+            var hash_calculated_and_hashstring = helper.gethash(keys, data);
             hash_calculated_and_hashstring[0] = hash_calculated_and_hashstring[0].Remove(0, data["salt"].Length);
             hash_calculated_and_hashstring[0] = hash_calculated_and_hashstring[0].Insert(0, "****************SALT********************");
             hash_string = hash_calculated_and_hashstring[0];
@@ -206,9 +206,9 @@ namespace Nop.Plugin.Payments.ZalvaBex.Controllers
                     // Example: "E100 - Invalid amount" starts at index 7, giving "Invalid amount".
                     response_message = response_message.Substring(startindex, length);
 
-                    var ErrorModel = new ErrorModel();
-                    ErrorModel.Error = response_message;
-                    return View("~/Plugins/Payments.ZalvaBex/Views/PaymentZalvaBex/Error.cshtml", ErrorModel);
+                    var errorModel = new ErrorModel();
+                    errorModel.Error = response_message;
+                    return View("~/Plugins/Payments.ZalvaBex/Views/PaymentZalvaBex/Error.cshtml", errorModel);
                 }
             }
             else
